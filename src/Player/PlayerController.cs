@@ -353,7 +353,7 @@ namespace Player
 
 			foreach ( var item in _pickupArea.CurrentItems )
 			{
-				if ( ( _pickapableLayer & item.gameObject.layer ) == _pickapableLayer )
+				if ( item.gameObject.layer == _pickapableLayer )
 				{
 					var newPickupable = item.GetComponentInParent<Pickupable>();
 					if ( newPickupable.IsPickupable && !groundedPickupables.Contains( newPickupable ) )
@@ -544,8 +544,7 @@ namespace Player
 
 		bool IsObstructableLayer( int layer )
 		{
-			// Layer numbers are combined as bit masks here, not as layer indices.
-			return ( ( _pickapableLayer | _obstructableLayer ) & layer ) != 0;
+			return layer == _pickapableLayer || layer == _obstructableLayer;
 		}
 
 		/// <summary>

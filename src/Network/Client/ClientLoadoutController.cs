@@ -1,7 +1,7 @@
 using Assets.Scripts.Network.Messages;
 using Network.Messages;
 using Network.Scripts.Client;
-using Network.Scripts.NetworkMessaging.MessageListeners;
+using static Network.Scripts.NetworkMessaging.MessageListeners;
 using SUGAR.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,7 @@ using Assets.Scripts.Network.Client;
 using Assets.Scripts.Network.Messages;
 using Network.Messages;
 using Network.Scripts.Client;
-using Network.Scripts.NetworkMessaging.MessageListeners;
+using static Network.Scripts.NetworkMessaging.MessageListeners;
 using PlayGen.SUGAR.Client;
 using PlayGen.SUGAR.Contracts;
 using PlayGen.SUGAR.Unity;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Assets.Scripts.Network.Messages;
 using Network.Scripts.Client;
 using Network.Scripts.NetworkMessaging;
-using Network.Scripts.NetworkMessaging.MessageListeners;
+using static Network.Scripts.NetworkMessaging.MessageListeners;
 using PlayGen.SUGAR.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;

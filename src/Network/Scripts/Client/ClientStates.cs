@@ -1,0 +1,11 @@
+namespace Network.Scripts.Client
+{
+    public enum ClientStates
+    {
+        Join,
+        Lobby,
+        Ready,
+        Game,
+        GameOver
+    }
+}

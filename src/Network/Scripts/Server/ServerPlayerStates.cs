@@ -1,0 +1,8 @@
+namespace Network.Scripts.Server
+{
+    public enum ServerPlayerStates
+    {
+        NotReady,
+        Ready
+    }
+}

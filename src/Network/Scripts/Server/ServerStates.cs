@@ -1,0 +1,10 @@
+namespace Network.Scripts.Server
+{
+    public enum ServerStates
+    {
+        CreateMatch,
+        Lobby,
+        Game,
+        GameOver
+    }
+}
