@@ -148,12 +148,13 @@ namespace Network.Scripts
             var didFindMatch = false;
             string findMatchInfo = null;
             List<MatchInfoSnapshot> foundMatches = null;
+            // Asks for two results, so that a second match with the name is seen.
             yield return FindMatchesCoroutine(matchName, (success, info, data) =>
             {
                 didFindMatch = success;
                 findMatchInfo = info;
                 foundMatches = data;
-            });
+            }, 2);
 
             if (!didFindMatch)
             {
