@@ -1,0 +1,201 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Network.Messages;
+using Network.Messages;
+using Network.Scripts.NetworkMessaging;
+using Network.Scripts.NetworkMessaging.Messages;
+using Network.Scripts.Server;
+using Player;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using SubmitType = FormSubmitBox.SubmitType;
+
+public class GameplayRuleTests : GameplayTest
+{
+    // Message listeners.
+
+    [Fact]
+    public void ListenersAreAddedAndRemovedOnceAndUnheardMessagesAreReported()
+    {
+        var id = ServeLobby().connectionId;
+        var server = ServerMessageManager.Instance;
+        var heard = new List<string>();
+        MessageListeners.NetworkMessageCallback other = m => heard.Add("other"), mine = m => heard.Add("mine");
+        server.TryAddListener<ExitedStateMessage>(id + 1, other);
+        Send(new ExitedStateMessage { ExitedState = "Lobby" });
+        Until(() => Log.ToString().Contains("Ignoring unhandled message type: 1001"));
+        Assert.True(server.TryAddListener<ExitedStateMessage>(id, mine));
+        Assert.False(server.TryAddListener<ExitedStateMessage>(id, mine));
+        Send(new ExitedStateMessage { ExitedState = "Lobby" });
+        Until(() => heard.Count > 0);
+        Assert.Equal(new[] { "mine" }, heard);
+        Assert.True(server.TryRemoveListener<ExitedStateMessage>(id, mine));
+        Assert.False(server.TryRemoveListener<ExitedStateMessage>(id, mine));
+        Assert.True(server.TryRemoveListener<ExitedStateMessage>(id + 1, other));
+        Send(new ExitedStateMessage { ExitedState = "Lobby" });
+        Until(() => Log.ToString().Contains("Unknown message ID 1001"));
+        Assert.Single(heard);
+    }
+
+    // Favours.
+
+    [Fact]
+    public void FavoursWithNoneLeftOrWithoutACountDoNothing()
+    {
+        ServeGame();
+        Listen<FavourUsageMessage>();
+        Listen<LoadoutMessage>();
+        Send(new CallInFavourMessage { FavourType = SubmitType.Rebudget });
+        Send(new CallInFavourMessage { FavourType = SubmitType.Department });
+        Send(new EnteredStateMessage { EnteredState = "Game" });
+        Until(() => Heard.Count > 0);
+        Assert.IsType<LoadoutMessage>(Assert.Single(Heard));
+        Assert.False(Named<FormSubmitBox>("RebudgetA").IsActive);
+        Assert.Contains("Unsupported case: Department.", Log.ToString());
+    }
+
+    [Fact]
+    public void LobbyIgnoresInvalidGiftsAndTradesWithoutFavours()
+    {
+        Start("Client");
+        ServeGamePlayers();
+        Until(() => GameObject.Find("SignIn") != null);
+        Do("type Name Bob");
+        Do("click SignIn");
+        Do("click Marketing");
+        Do("type GiveAmount lots");
+        Do("click Give");
+        Assert.Contains("Invalid favours amount: \"lots\".", Log.ToString());
+        Do("type GiveAmount 10");
+        Do("click Give");
+        Do("click Rebudget");
+        Assert.Equal(new[] { "0", "10", "0" }, new[] { "UserFavours", "GroupFavours", "RebudgetCount" }.Select(t => Named<Text>(t).text));
+    }
+
+    // Forms, boxes and the stamp.
+
+    private static Form GameForm()
+    {
+        SceneManager.LoadScene("Server/Game");
+        EngineHost.Frame();
+        return SpawnedForm("FormsA");
+    }
+
+    private static void StampForm(Form form)
+    {
+        Ink();
+        form.gameObject.SendMessage("OnTriggerEnter", One<Stamp>().GetComponent<Collider>());
+    }
+
+    [Fact]
+    public void UnstampedFormWaitsInTheBoxUntilStamped()
+    {
+        var form = GameForm();
+        Touch(form, GameObject.Find("DepartmentA"), Vector3.up);
+        EngineHost.RunFor(3f);
+        Assert.Equal(1f, FormManager.Instance.TeamABudget);
+        StampForm(form);
+        EngineHost.RunFor(2.1f);
+        Assert.Equal(3f, FormManager.Instance.TeamABudget);
+    }
+
+    [Fact]
+    public void LeavingTheBoxStopsTheSubmitAndReenteringRestartsIt()
+    {
+        var form = GameForm();
+        var box = GameObject.Find("DepartmentA");
+        StampForm(form);
+        Touch(form, box, Vector3.up);
+        EngineHost.RunFor(1.5f);
+        form.gameObject.SendMessage("OnCollisionExit", new Collision(box.GetComponent<Collider>()));
+        EngineHost.RunFor(1f);
+        Touch(form, box, Vector3.up);
+        EngineHost.RunFor(1.5f);
+        Assert.Equal(1f, FormManager.Instance.TeamABudget);
+        EngineHost.RunFor(0.6f);
+        Assert.Equal(3f, FormManager.Instance.TeamABudget);
+    }
+
+    [Fact]
+    public void InactiveBoxesIgnoreForms()
+    {
+        var form = GameForm();
+        StampForm(form);
+        Touch(form, GameObject.Find("RebudgetA"), Vector3.up);
+        EngineHost.RunFor(2.1f);
+        FormManager.Instance.TryActivateFormSubmit(Team.A, SubmitType.Rebudget);
+        EngineHost.RunFor(2.1f);
+        Assert.Equal((1f, 1f), (FormManager.Instance.TeamABudget, FormManager.Instance.TeamBBudget));
+        Assert.True(form.IsStamped);
+    }
+
+    [Fact]
+    public void StampIsInkedByThePotAndDeInkedByOtherCollisions()
+    {
+        var form = GameForm();
+        var stamp = One<Stamp>();
+        Touch(stamp, GameObject.Find("InkPot"), Vector3.up);
+        Assert.True(stamp.IsInked);
+        Touch(stamp, Block("Desk", 0), Vector3.up);
+        Assert.False(stamp.IsInked);
+        form.gameObject.SendMessage("OnTriggerEnter", stamp.GetComponent<Collider>());
+        Assert.False(form.IsStamped);
+    }
+
+    // The player's states.
+
+    [Fact]
+    public void PlayerJumpsOnlyWhenGrounded()
+    {
+        var player = Player();
+        Press(KeyCode.Return);
+        Touch(player, Block("Wall", 9), new Vector3(-1, 0, 0));
+        Press(KeyCode.Return);
+        var floor = Block("Floor", 0);
+        Touch(player, floor, Vector3.up);
+        player.gameObject.SendMessage("OnCollisionExit", new Collision(floor.GetComponent<Collider>()));
+        Press(KeyCode.Return);
+        Assert.Equal(PlayerController.State.Moving, player.CurrentState);
+    }
+
+    [Fact]
+    public void PlayerFallsOverOnlyAboveTheSpeedThreshold()
+    {
+        var player = Player();
+        Ground(player);
+        var item = Item("Item");
+        Reach(player, item.transform);
+        Press(KeyCode.Space);
+        EngineHost.SetAxis("Horizontal", 1);
+        EngineHost.RunFor(0.3f);
+        Touch(player, Block("Wall", 9), new Vector3(-1, 0, 0));
+        EngineHost.RunFor(0.4f);
+        Touch(player, Block("Floor", 9), Vector3.up);
+        Touch(player, Block("Panel", 0), new Vector3(-1, 0, 0));
+        Assert.Equal(PlayerController.State.Moving, player.CurrentState);
+        var cart = Block("Cart", 9);
+        cart.AddComponent<Rigidbody>();
+        Touch(item.transform, cart, new Vector3(-1, 0, 0));
+        Assert.Equal(PlayerController.State.FallingOver, player.CurrentState);
+        Assert.False(player.IsCarryingItem);
+    }
+
+    [Fact]
+    public void FallenPlayerAwaitsMovementToGetUp()
+    {
+        var player = Player();
+        Run("Horizontal", 1);
+        Touch(player, Block("Wall", 9), new Vector3(-1, 0, 0));
+        EngineHost.RunFor(2.5f);
+        Assert.Equal(PlayerController.State.FallingOver, player.CurrentState);
+        EngineHost.SetAxis("Horizontal", 0);
+        EngineHost.RunFor(1f);
+        Press(KeyCode.Return);
+        Assert.Equal(PlayerController.State.AwaitingGetUp, player.CurrentState);
+        EngineHost.SetAxis("Vertical", 1);
+        EngineHost.Frame();
+        Assert.Equal(PlayerController.State.Moving, player.CurrentState);
+    }
+}
