@@ -104,12 +104,14 @@ public static class Program
     }
 
     /// <summary>
-    /// The text of every visible Text and the position of every visible renderer, by object name.
+    /// The text of every visible Text, the value of every visible Slider and the position of every
+    /// visible renderer, by object name.
     /// </summary>
     public static List<string> Show()
     {
         return Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.gameObject.activeInHierarchy)
             .Select(t => $"{t.name}: {t.text}")
+            .Concat(Object.FindObjectsOfType<Slider>().Where(s => s.enabled).Select(s => FormattableString.Invariant($"{s.name}: {s.value:0.00}")))
             .Concat(Object.FindObjectsOfType<Renderer>().Where(r => r.enabled && r.gameObject.activeInHierarchy)
                 .Select(r => FormattableString.Invariant($"{r.name} at ({r.transform.position.x:0.00}, {r.transform.position.y:0.00}, {r.transform.position.z:0.00})")))
             .ToList();

@@ -81,9 +81,12 @@ public static class Scenes
         var player = Go("Player");
         player.AddComponent<NetworkPlayerInputController>();
         player.AddComponent<MeshRenderer>();
-        var pickupArea = Go("PickupArea", player);
+        player.AddComponent<BoxCollider>().size = new Vector3(1, 2, 1);
+        // The pickup area is a trigger in front of the player, at its hands.
+        var pickupArea = At(Go("PickupArea", player), 0, 0, 1);
+        pickupArea.AddComponent<BoxCollider>().isTrigger = true;
         Add<PlayerController>(player, "_powerSlider", Go("Power", player).AddComponent<Slider>(),
-            "_hands", Go("Hands", player).transform, "_pickupArea", pickupArea.AddComponent<DetectionArea>(),
+            "_hands", At(Go("Hands", player), 0, 0, 1).transform, "_pickupArea", pickupArea.AddComponent<DetectionArea>(),
             "_teamAMaterial", Mat(1, 0.3f, 0.3f), "_teamBMaterial", Mat(0.3f, 0.3f, 1), "_nameText", Txt("PlayerName", player));
         return Asset(player);
     }
@@ -94,6 +97,7 @@ public static class Scenes
         Add<Form>(form, "_unstamped", new Material(), "_stamped", Mat(0.3f, 0.3f, 0.3f), "_form", form.GetComponent<MeshRenderer>());
         Asset(form);
 
+        At(Go("Floor"), 0, -0.5f, 0).AddComponent<BoxCollider>().size = new Vector3(30, 1, 30);
         var game = Go("Game");
         Add<FormManager>(game, "_teamASpawner", Spawner("FormsA", -6, form), "_teamBSpawner", Spawner("FormsB", 6, form),
             "_gameLengthMinutes", 1f, "_teamABudgetText", Txt("BudgetA"), "_teamBBudgetText", Txt("BudgetB"), "_countdown", Txt("Countdown"),
@@ -113,6 +117,10 @@ public static class Scenes
 
         var stamp = Item("Stamp", 0, 1, 0);
         Add<Stamp>(stamp, "_stampBase", stamp.GetComponent<MeshRenderer>(), "_inked", Mat(0.1f, 0.1f, 0.6f), "_deInked", new Material());
+        // The stamp's face: a trigger wider than the stamp, so that it reaches a form before the stamp knocks it.
+        var face = Go("StampFace", stamp).AddComponent<BoxCollider>();
+        face.isTrigger = true;
+        face.size = new Vector3(1.6f, 1, 1.6f);
         At(Go("InkPot"), 0, 1, 2).AddComponent<BoxCollider>().tag = "InkPot";
     }
 
@@ -137,7 +145,9 @@ public static class Scenes
     private static AreaSpawner Resupply(string name, float x, GameObject form)
     {
         var area = At(Go(name), x, 1, 0);
-        area.AddComponent<BoxCollider>().size = new Vector3(4, 1, 4);
+        var bounds = area.AddComponent<BoxCollider>();
+        bounds.isTrigger = true;
+        bounds.size = new Vector3(4, 1, 4);
         return Add<AreaSpawner>(area, "_spawnItems", new[] { form });
     }
 

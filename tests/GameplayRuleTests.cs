@@ -83,17 +83,28 @@ public class GameplayRuleTests : GameplayTest
         return SpawnedForm("FormsA");
     }
 
-    private static void StampForm(Form form)
+    /// <summary>
+    /// Inks the stamp on top of the pot, then places it before the form, where only its face
+    /// touches the form.
+    /// </summary>
+    private static Stamp StampForm(Form form)
     {
-        Ink();
-        form.gameObject.SendMessage("OnTriggerEnter", One<Stamp>().GetComponent<Collider>());
+        var stamp = One<Stamp>();
+        stamp.transform.position = GameObject.Find("InkPot").transform.position + Vector3.up;
+        EngineHost.Frame();
+        Assert.True(stamp.IsInked);
+        stamp.transform.position = form.transform.position + new Vector3(0, 0, -1.15f);
+        EngineHost.Frame();
+        return stamp;
     }
+
+    private static void OnBox(Form form, string box) => form.transform.position = GameObject.Find(box).transform.position + Vector3.up;
 
     [Fact]
     public void UnstampedFormWaitsInTheBoxUntilStamped()
     {
         var form = GameForm();
-        Touch(form, GameObject.Find("DepartmentA"), Vector3.up);
+        OnBox(form, "DepartmentA");
         EngineHost.RunFor(3f);
         Assert.Equal(1f, FormManager.Instance.TeamABudget);
         StampForm(form);
@@ -105,13 +116,12 @@ public class GameplayRuleTests : GameplayTest
     public void LeavingTheBoxStopsTheSubmitAndReenteringRestartsIt()
     {
         var form = GameForm();
-        var box = GameObject.Find("DepartmentA");
         StampForm(form);
-        Touch(form, box, Vector3.up);
+        OnBox(form, "DepartmentA");
         EngineHost.RunFor(1.5f);
-        form.gameObject.SendMessage("OnCollisionExit", new Collision(box.GetComponent<Collider>()));
+        form.transform.position += new Vector3(0, 0, -2);
         EngineHost.RunFor(1f);
-        Touch(form, box, Vector3.up);
+        OnBox(form, "DepartmentA");
         EngineHost.RunFor(1.5f);
         Assert.Equal(1f, FormManager.Instance.TeamABudget);
         EngineHost.RunFor(0.6f);
@@ -123,7 +133,7 @@ public class GameplayRuleTests : GameplayTest
     {
         var form = GameForm();
         StampForm(form);
-        Touch(form, GameObject.Find("RebudgetA"), Vector3.up);
+        OnBox(form, "RebudgetA");
         EngineHost.RunFor(2.1f);
         FormManager.Instance.TryActivateFormSubmit(Team.A, SubmitType.Rebudget);
         EngineHost.RunFor(2.1f);
@@ -135,12 +145,13 @@ public class GameplayRuleTests : GameplayTest
     public void StampIsInkedByThePotAndDeInkedByOtherCollisions()
     {
         var form = GameForm();
-        var stamp = One<Stamp>();
-        Touch(stamp, GameObject.Find("InkPot"), Vector3.up);
-        Assert.True(stamp.IsInked);
-        Touch(stamp, Block("Desk", 0), Vector3.up);
+        var stamp = StampForm(form);
+        Assert.True(form.IsStamped);
+        EngineHost.RunFor(0.5f);
         Assert.False(stamp.IsInked);
-        form.gameObject.SendMessage("OnTriggerEnter", stamp.GetComponent<Collider>());
+        form.Reset();
+        stamp.transform.position = form.transform.position + new Vector3(0, 0, -1.15f);
+        EngineHost.Frame();
         Assert.False(form.IsStamped);
     }
 
@@ -150,23 +161,21 @@ public class GameplayRuleTests : GameplayTest
     public void PlayerJumpsOnlyWhenGrounded()
     {
         var player = Player();
+        player.transform.position = new Vector3(0, 5, 0);
         Press(KeyCode.Return);
         Touch(player, Block("Wall", 9), new Vector3(-1, 0, 0));
         Press(KeyCode.Return);
-        var floor = Block("Floor", 0);
-        Touch(player, floor, Vector3.up);
-        player.gameObject.SendMessage("OnCollisionExit", new Collision(floor.GetComponent<Collider>()));
-        Press(KeyCode.Return);
         Assert.Equal(PlayerController.State.Moving, player.CurrentState);
+        Until(() => player.transform.position.y == 1f);
+        Press(KeyCode.Return);
+        Assert.Equal(PlayerController.State.Jumping, player.CurrentState);
     }
 
     [Fact]
     public void PlayerFallsOverOnlyAboveTheSpeedThreshold()
     {
         var player = Player();
-        Ground(player);
-        var item = Item("Item");
-        Reach(player, item.transform);
+        var item = Item("Item", player);
         Press(KeyCode.Space);
         EngineHost.SetAxis("Horizontal", 1);
         EngineHost.RunFor(0.3f);

@@ -96,9 +96,13 @@ public abstract class GameplayTest : GameTest
 
     protected static T Named<T>(string name) => GameObject.Find(name).GetComponent<T>();
 
-    protected static GameObject Block(string name, int layer)
+    /// <summary>
+    /// A static box, out of everyone's way unless it is placed.
+    /// </summary>
+    protected static GameObject Block(string name, int layer, float x = 0, float y = -100, float z = 0)
     {
         var block = new GameObject(name) { layer = layer };
+        block.transform.position = new Vector3(x, y, z);
         block.AddComponent<BoxCollider>();
         return block;
     }
@@ -106,60 +110,101 @@ public abstract class GameplayTest : GameTest
     protected static void Touch(Component target, GameObject other, Vector3 normal) => target.gameObject.SendMessage("OnCollisionEnter",
         new Collision(other.GetComponent<Collider>(), new ContactPoint(target.transform.position, normal)));
 
-    protected static void Ground(PlayerController player) => Touch(player, Block("Floor", 0), Vector3.up);
-
-    protected static void Reach(PlayerController player, params Component[] items)
+    /// <summary>
+    /// A phone button pressed and let go, as the phone sends it.
+    /// </summary>
+    protected static void Tap(string button)
     {
-        foreach (var item in items)
-        {
-            player.GetComponentsInChildren<DetectionArea>()[0].gameObject.SendMessage("OnTriggerEnter", item.GetComponent<Collider>());
-        }
+        Send(new ButtonMessage { Name = button, State = ButtonMessage.States.Down });
+        Send(new ButtonMessage { Name = button, State = ButtonMessage.States.Up });
     }
 
-    protected static void Ink() => One<Stamp>().gameObject.SendMessage("OnTriggerEnter", GameObject.Find("InkPot").GetComponent<Collider>());
+    /// <summary>
+    /// Drops what the avatar carries, places the avatar behind the item facing it, and picks the
+    /// item up with Interact.
+    /// </summary>
+    protected static void PickUp(PlayerController avatar, Component item)
+    {
+        if (avatar.IsCarryingItem)
+        {
+            Tap("Interact");
+            Until(() => !avatar.IsCarryingItem);
+            EngineHost.RunFor(0.5f);
+        }
+        avatar.transform.position = item.transform.position + new Vector3(0, 0.5f, -1.2f);
+        avatar.transform.rotation = Quaternion.identity;
+        Tap("Interact");
+        Until(() => item.GetComponent<FixedJoint>() != null);
+    }
 
     /// <summary>
-    /// Puts the form into the named box, stamps it there with the inked stamp and waits the
-    /// submit time.
+    /// Moves the avatar over the floor so that what it carries comes to the point.
     /// </summary>
-    protected static void File(Form form, string box)
+    protected static void Bring(PlayerController avatar, Component carried, Vector3 point)
     {
-        var target = GameObject.Find(box);
-        form.transform.position = target.transform.position;
-        Touch(form, target, Vector3.up);
-        Ink();
-        form.gameObject.SendMessage("OnTriggerEnter", One<Stamp>().GetComponent<Collider>());
+        var offset = point - carried.transform.position;
+        avatar.transform.position += new Vector3(offset.x, 0, offset.z);
+        EngineHost.Frame();
+    }
+
+    /// <summary>
+    /// Inks the stamp at the pot, stamps the form with it, and holds the form in the named box for
+    /// the submit time.
+    /// </summary>
+    protected static void File(PlayerController avatar, Form form, string box)
+    {
+        var stamp = One<Stamp>();
+        PickUp(avatar, stamp);
+        Bring(avatar, stamp, GameObject.Find("InkPot").transform.position);
+        Bring(avatar, stamp, form.transform.position + new Vector3(0, 0, -1.15f));
+        PickUp(avatar, form);
+        Bring(avatar, form, GameObject.Find(box).transform.position);
         EngineHost.RunFor(2.1f);
+    }
+
+    protected static bool AtSpawner(Component item, string spawner)
+    {
+        var (at, spawn) = (item.transform.position, GameObject.Find(spawner).transform.position);
+        return at.x == spawn.x && at.z == spawn.z;
     }
 
     protected static Form SpawnedForm(string spawner)
     {
         Until(() => Object.FindObjectsOfType<Form>().Length == 2);
-        return Object.FindObjectsOfType<Form>().Single(f => f.transform.position.Equals(GameObject.Find(spawner).transform.position));
+        return Object.FindObjectsOfType<Form>().Single(f => AtSpawner(f, spawner));
     }
 
     /// <summary>
-    /// A player like the example's prefab, driven by the keyboard.
+    /// A player like the example's prefab, driven by the keyboard, on a floor.
     /// </summary>
     protected static PlayerController Player()
     {
+        Block("Floor", 0, 0, -0.5f).GetComponent<BoxCollider>().size = new Vector3(30, 1, 30);
         var go = new GameObject("Player");
+        go.transform.position = new Vector3(0, 1, 0);
         go.AddComponent<KeyboardPlayerInputController>();
         var player = go.AddComponent<PlayerController>();
+        go.AddComponent<BoxCollider>().size = new Vector3(1, 2, 1);
         var area = new GameObject("PickupArea");
         var power = new GameObject("Power");
         area.transform.SetParent(go.transform);
+        area.transform.localPosition = new Vector3(0, 0, 1);
+        area.AddComponent<BoxCollider>().isTrigger = true;
         power.transform.SetParent(go.transform);
         EngineHost.SetField(player, "_pickupArea", area.AddComponent<DetectionArea>());
         EngineHost.SetField(player, "_powerSlider", power.AddComponent<Slider>());
-        EngineHost.SetField(player, "_hands", go.transform);
+        EngineHost.SetField(player, "_hands", area.transform);
         EngineHost.Frame();
         return player;
     }
 
-    protected static GameObject Item(string name)
+    /// <summary>
+    /// A pickupable in front of the player, within its reach.
+    /// </summary>
+    protected static GameObject Item(string name, PlayerController player)
     {
         var item = Block(name, 8);
+        item.transform.position = player.transform.position + player.transform.forward * 1.2f + new Vector3(0, -0.5f, 0);
         item.AddComponent<Pickupable>();
         return item;
     }
@@ -216,15 +261,10 @@ public class GameplayTests : GameplayTest
         NetworkManager.Instance.gameObject.AddComponent<ClientStateSwitcher>();
         NetworkManager.Instance.gameObject.AddComponent<PlayerStatsManager>();
         var form = SpawnedForm("FormsA");
-        Ground(avatar);
-        Reach(avatar, form);
-        Send(new ButtonMessage { Name = "Interact", State = ButtonMessage.States.Down });
-        Send(new ButtonMessage { Name = "Interact", State = ButtonMessage.States.Up });
-        Until(() => avatar.IsCarryingItem);
-        File(form, "DepartmentA");
+        File(avatar, form, "DepartmentA");
         Assert.Equal(3f, FormManager.Instance.TeamABudget);
         Assert.Equal("$ 3 million", Named<Text>("BudgetA").text);
-        Assert.Equal(GameObject.Find("FormsA").transform.position, form.transform.position);
+        Assert.True(AtSpawner(form, "FormsA"));
         Until(() => PlayerStatsManager.Instance.FiledFormsCount == 1);
     }
 
@@ -232,7 +272,7 @@ public class GameplayTests : GameplayTest
     public void FavoursAreCalledInAndTakeEffectWhenFiled()
     {
         var loadout = new Loadout { OfficeResupplyCount = 2, InterspionageCount = 1, DiplomaticMissionCount = 1, RebudgetCount = 1 };
-        ServeGame(loadout, opponent: true);
+        var avatar = ServeGame(loadout, opponent: true).Avatar;
         Listen<FavourUsageMessage>();
         Listen<LoadoutMessage>();
         Send(new CallInFavourMessage { FavourType = SubmitType.OfficeResupply });
@@ -247,22 +287,22 @@ public class GameplayTests : GameplayTest
         Until(() => Heard.Count == 10);
         Assert.All(new[] { "OfficeResupplyA", "RebudgetA", "DiplomaticMissionA", "InterspionageA" }, box => Assert.True(Named<FormSubmitBox>(box).IsActive));
 
-        var form = SpawnedForm("FormsB");
-        File(form, "OfficeResupplyA");
+        var form = SpawnedForm("FormsA");
+        File(avatar, form, "OfficeResupplyA");
         var area = GameObject.Find("ResupplyB").transform.position;
         Assert.Equal(5, Object.FindObjectsOfType<Form>().Count(f => Mathf.Abs(f.transform.position.x - area.x) <= 2 && Mathf.Abs(f.transform.position.z - area.z) <= 2));
         Assert.False(Named<FormSubmitBox>("OfficeResupplyA").IsActive);
-        File(form, "RebudgetA");
+        File(avatar, form, "RebudgetA");
         Assert.Equal((2f, 0f), (FormManager.Instance.TeamABudget, FormManager.Instance.TeamBBudget));
-        File(form, "DiplomaticMissionA");
+        File(avatar, form, "InterspionageA");
+        File(avatar, form, "DepartmentB");
+        Assert.True(AtSpawner(form, "FormsA"));
+        File(avatar, form, "DiplomaticMissionA");
         var opponent = ServerGamePlayerManager.Instance.Players.Single(p => p.Team == Team.B);
         Assert.True(opponent.IsDisabled && !opponent.Avatar.enabled);
-        File(form, "InterspionageA");
-        File(form, "DepartmentB");
-        Assert.Equal(GameObject.Find("FormsA").transform.position, form.transform.position);
-        EngineHost.RunFor(25f);
+        EngineHost.RunFor(29.5f);
         Assert.True(opponent.IsDisabled);
-        EngineHost.RunFor(1.5f);
+        EngineHost.RunFor(1f);
         Assert.True(!opponent.IsDisabled && opponent.Avatar.enabled);
     }
 
@@ -282,17 +322,16 @@ public class GameplayTests : GameplayTest
         Do("drag Movement 150 0");
         Until(() => avatar.transform.position.x > x + 1);
         Do("release Movement");
-        Ground(avatar);
         Do("click Jump");
-        Until(() => avatar.CurrentState == PlayerController.State.Jumping);
-        Ground(avatar);
-        Assert.Equal(PlayerController.State.Moving, avatar.CurrentState);
+        Until(() => avatar.transform.position.y > 1.5f);
+        Until(() => avatar.CurrentState == PlayerController.State.Moving);
+        Assert.Equal(1f, avatar.transform.position.y, 3);
 
         var near = SpawnedForm("FormsA").GetComponent<Pickupable>();
         var far = One<Stamp>().GetComponent<Pickupable>();
-        near.transform.position = avatar.transform.position + new Vector3(1, 0, 0);
-        far.transform.position = avatar.transform.position + new Vector3(2, 0, 0);
-        Reach(avatar, far, near);
+        near.transform.position = avatar.transform.position + avatar.transform.forward + new Vector3(0, -0.5f, 0);
+        far.transform.position = avatar.transform.position + avatar.transform.forward * 1.6f + new Vector3(0, -0.5f, 0);
+        EngineHost.Frame();
         Do("click Interact");
         Until(() => avatar.IsCarryingItem);
         Assert.True(!near.IsPickupable && far.IsPickupable);
@@ -303,15 +342,15 @@ public class GameplayTests : GameplayTest
         var body = near.GetComponent<Rigidbody>();
         Until(() => !avatar.IsCarryingItem && new Vector2(body.velocity.x, body.velocity.z).magnitude > 3);
         Assert.False(power.gameObject.activeSelf);
+        Until(() => body.velocity.Equals(Vector3.zero));
+        Assert.Equal(0.5f, body.position.y, 3);
 
-        Do("drag Movement 150 0");
-        x = avatar.transform.position.x;
-        Until(() => avatar.transform.position.x > x + 3);
-        Touch(avatar, Block("Wall", 9), new Vector3(-1, 0, 0));
-        Assert.Equal(PlayerController.State.FallingOver, avatar.CurrentState);
+        near.transform.position = avatar.transform.position + new Vector3(0, -0.5f, 3.5f);
+        Do("drag Movement 0 150");
+        Until(() => avatar.CurrentState == PlayerController.State.FallingOver);
         Do("release Movement");
         Until(() => avatar.CurrentState == PlayerController.State.AwaitingGetUp);
-        Do("drag Movement 0 150");
+        Do("drag Movement 150 0");
         Until(() => avatar.CurrentState == PlayerController.State.Moving);
     }
 
@@ -323,12 +362,10 @@ public class GameplayTests : GameplayTest
         Run("Horizontal", 1);
         Assert.True(player.transform.position.x > x + 1);
         EngineHost.SetAxis("Horizontal", 0);
-        Ground(player);
         Press(KeyCode.Return);
         Assert.Equal(PlayerController.State.Jumping, player.CurrentState);
-        Ground(player);
-        var item = Item("Item");
-        Reach(player, item.transform);
+        Until(() => player.CurrentState == PlayerController.State.Moving);
+        var item = Item("Item", player);
         Press(KeyCode.Space);
         Assert.True(player.IsCarryingItem);
         EngineHost.SetKey(KeyCode.Space, true);
@@ -437,9 +474,8 @@ public class GameplayTests : GameplayTest
     public void LayerIndicesNotBitMasksDecidePickupAndFallingOver()
     {
         var player = Player();
-        Ground(player);
-        var wall = Block("Wall", 9);
-        Reach(player, wall.transform, Item("Form").transform);
+        var wall = Block("Wall", 9, 0, 1.5f, 1.2f);
+        Item("Form", player);
         Press(KeyCode.Space);
         Assert.True(player.IsCarryingItem);
         Assert.DoesNotContain("[Error]", Log.ToString());

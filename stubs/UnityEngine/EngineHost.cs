@@ -65,6 +65,7 @@ namespace UnityEngine
                 {
                     body.velocity += new Vector3(0, -9.81f, 0) * Time.fixedDeltaTime;
                 }
+                Physics.Simulate(Time.fixedDeltaTime);
                 _inFixed = false;
                 Resume(true);
             }
@@ -163,6 +164,7 @@ namespace UnityEngine
             _loads.Clear();
             _destroys.Clear();
             _routines.Clear();
+            Physics.Reset();
             _keys.Clear();
             _keyDown.Clear();
             _keyUp.Clear();
