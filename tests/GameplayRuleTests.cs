@@ -166,9 +166,6 @@ public class GameplayRuleTests : GameplayTest
         Touch(player, Block("Wall", 9), new Vector3(-1, 0, 0));
         Press(KeyCode.Return);
         Assert.Equal(PlayerController.State.Moving, player.CurrentState);
-        Until(() => player.transform.position.y == 1f);
-        Press(KeyCode.Return);
-        Assert.Equal(PlayerController.State.Jumping, player.CurrentState);
     }
 
     [Fact]

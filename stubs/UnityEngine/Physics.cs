@@ -63,7 +63,8 @@ namespace UnityEngine
         public override Bounds bounds => new Bounds(transform.position + center, size);
     }
 
-    // Keeps this body's pose relative to the connected body, from where that body was when it was set.
+    // The physics step moves and turns this body with the connected body from where that body was when it was set,
+    // so that their relative pose holds; a body that a script places elsewhere keeps its new place.
     public class FixedJoint : Component
     {
         private Rigidbody _connectedBody;
@@ -180,8 +181,7 @@ namespace UnityEngine
             {
                 return;
             }
-            var axis = Array.IndexOf(overlap, overlap.Min());
-            var sign = Axes(bounds.center)[axis] < Axes(other.center)[axis] ? -1 : 1;
+            var (axis, sign) = Side(bounds, other);
             body.position += Along(axis, sign * overlap[axis]);
             var velocity = Axes(body.velocity);
             if (velocity[axis] * sign < 0)
@@ -220,12 +220,19 @@ namespace UnityEngine
         // At the centre of the overlap, with the normal from the other side toward this one along the axis of least overlap.
         private static ContactPoint Contact(Bounds self, Bounds other)
         {
-            var overlap = Overlap(self, other);
-            var axis = Array.IndexOf(overlap, overlap.Min());
             var (min, max) = (Axes(self.min), Axes(self.max));
             var (otherMin, otherMax) = (Axes(other.min), Axes(other.max));
             var point = Enumerable.Range(0, 3).Select(i => (Math.Max(min[i], otherMin[i]) + Math.Min(max[i], otherMax[i])) / 2).ToArray();
-            return new ContactPoint(new Vector3(point[0], point[1], point[2]), Along(axis, Axes(self.center)[axis] < Axes(other.center)[axis] ? -1 : 1));
+            var (axis, sign) = Side(self, other);
+            return new ContactPoint(new Vector3(point[0], point[1], point[2]), Along(axis, sign));
+        }
+
+        // The axis of least overlap, and on which side of the other box this one is along it.
+        private static (int axis, int sign) Side(Bounds self, Bounds other)
+        {
+            var overlap = Overlap(self, other);
+            var axis = Array.IndexOf(overlap, overlap.Min());
+            return (axis, Axes(self.center)[axis] < Axes(other.center)[axis] ? -1 : 1);
         }
 
         // How far the bounds overlap along each axis; negative where they are apart.
