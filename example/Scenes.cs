@@ -145,6 +145,7 @@ public static class Scenes
     private static AreaSpawner Resupply(string name, float x, GameObject form)
     {
         var area = At(Go(name), x, 1, 0);
+        // A trigger: it only gives the spawner its bounds, and nothing stops on it.
         var bounds = area.AddComponent<BoxCollider>();
         bounds.isTrigger = true;
         bounds.size = new Vector3(4, 1, 4);
