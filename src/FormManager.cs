@@ -187,7 +187,7 @@ public class FormManager : MonoBehaviour
 				break;
 			}
 			// Moves the same amount from one budget to the other, so the combined total stays the
-			// same. A budget can go below zero. This box is not deactivated here.
+			// same. A budget can go below zero.
 			case FormSubmitBox.SubmitType.Rebudget:
 			{
 				switch (submitBox.Team)
@@ -206,6 +206,7 @@ public class FormManager : MonoBehaviour
 					}
 				}
 
+				submitBox.Deactivate();
 				break;
 			}
 		}
@@ -233,14 +234,13 @@ public class FormManager : MonoBehaviour
 		var totalSeconds = _gameLengthMinutes * 60f;
 		var remainingSeconds = totalSeconds - _elapsedSeconds;
 
-		// Game over is sent once. Later frames keep the negative remainder and do not clamp it to
-		// zero.
+		// Game over is sent once. The countdown holds at zero.
 		if (remainingSeconds < 0)
 		{
+			remainingSeconds = 0;
 			if (!_isGameOver)
 			{
 				_isGameOver = true;
-				remainingSeconds = 0;
 
 				IssueGameOver();
 			}

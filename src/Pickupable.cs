@@ -80,8 +80,8 @@ public class Pickupable : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only a Released item can be taken. The carrier gets collision callbacks until the launch
-	/// finishes.
+	/// Only a Released item can be taken. The carrier gets collision callbacks until the item is
+	/// launched.
 	/// </summary>
 	public bool TryStartPickup( Rigidbody carrier, Action<Collision> onCollision )
 	{
@@ -180,6 +180,9 @@ public class Pickupable : MonoBehaviour
 	private IEnumerator DisconnectAndLaunch( float launchForceWeight, Vector3 direction, Vector3 relativeVelocity )
 	{
 		DisconnectJoint();
+		// Cleared now, so a carrier that picks the item up during the wait below keeps it.
+		_carrier = null;
+		_carrierOnCollision = null;
 		// Waits one physics step after the joint is destroyed so the impulse does not act through
 		// the joint.
 		yield return new WaitForFixedUpdate();
@@ -195,9 +198,6 @@ public class Pickupable : MonoBehaviour
 		// A zero damp factor would divide by zero.
 		_rigidbody.AddForce( direction * launchForce + relativeVelocity / _relativeVelocityDampFactor, ForceMode.Impulse );
 		_rigidbody.AddRelativeTorque( randomTorqueDirection * launchTorque, ForceMode.Impulse );
-
-		_carrier = null;
-		_carrierOnCollision = null;
 	}
 
 	private void ConnectJoint()
@@ -242,8 +242,7 @@ public class Pickupable : MonoBehaviour
 		{
 			case State.PickingUp:
 			case State.PickedUp:
-				// Both non-released states need a carrier callback; it is cleared only after
-				// launch.
+				// Both non-released states need a carrier callback; it is cleared on launch.
 				_carrierOnCollision( collision );
 				break;
 			case State.Released:

@@ -56,6 +56,33 @@ public class FlowRuleTests : FlowTest
         Assert.DoesNotContain("[Error]", Log.ToString());
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void StartStateOnASceneObjectIsEnteredAcrossTheSceneLoad(bool server)
+    {
+        EngineHost.RegisterScene("Target", () => { });
+        EngineHost.RegisterScene("Start", () =>
+        {
+            var go = new GameObject("Switch");
+            var start = new GameObject("Start");
+            if (server)
+            {
+                EngineHost.SetField(go.AddComponent<ServerStateSwitcher>(), "_createMatchScene", "Target");
+                start.AddComponent<ServerStartState>();
+            }
+            else
+            {
+                EngineHost.SetField(go.AddComponent<ClientStateSwitcher>(), "_joinScene", "Target");
+                start.AddComponent<ClientStartState>();
+            }
+        });
+        SceneManager.LoadScene("Start");
+        EngineHost.Frame();
+        Track();
+        Reach(server ? "SCreateMatch" : "CJoin");
+    }
+
     [Fact]
     public void UnhandledCompletionsOnlyLog()
     {

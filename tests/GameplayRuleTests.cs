@@ -6,6 +6,8 @@ using Network.Scripts.NetworkMessaging;
 using Network.Scripts.NetworkMessaging.Messages;
 using Network.Scripts.Server;
 using Player;
+using PlayGen.SUGAR.Contracts;
+using SUGAR;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -37,6 +39,21 @@ public class GameplayRuleTests : GameplayTest
         Send(new ExitedStateMessage { ExitedState = "Lobby" });
         Until(() => Log.ToString().Contains("Unknown message ID 1001"));
         Assert.Single(heard);
+
+        MessageListeners.NetworkMessageCallback once = null;
+        once = m =>
+        {
+            heard.Add("once");
+            server.TryRemoveListener<ExitedStateMessage>(id, once);
+            server.TryAddListener<ExitedStateMessage>(id, mine);
+        };
+        server.TryAddListener<ExitedStateMessage>(id, once);
+        server.TryAddListener<ExitedStateMessage>(id, other);
+        Send(new ExitedStateMessage { ExitedState = "Lobby" });
+        Until(() => heard.Count == 3);
+        Send(new ExitedStateMessage { ExitedState = "Lobby" });
+        Until(() => heard.Count == 5);
+        Assert.Equal(new[] { "once", "other", "mine", "other" }, heard.Skip(1).Take(2).Concat(heard.Skip(3).OrderBy(h => h)));
     }
 
     // Favours.
@@ -72,6 +89,20 @@ public class GameplayRuleTests : GameplayTest
         Do("click Give");
         Do("click Rebudget");
         Assert.Equal(new[] { "0", "10", "0" }, new[] { "UserFavours", "GroupFavours", "RebudgetCount" }.Select(t => Named<Text>(t).text));
+    }
+
+    [Fact]
+    public void RefusedJoinShowsTheGroupsAgain()
+    {
+        SceneManager.LoadScene("Client/Lobby");
+        EngineHost.Frame();
+        ActorResponse joined = null;
+        One<SUGARGroupSelector>().GetGroup(group => joined = group);
+        // Nobody is signed in, so SUGAR refuses the join.
+        Do("click Accounting");
+        Assert.Null(joined);
+        Assert.NotNull(GameObject.Find("Accounting"));
+        Assert.Contains("Failed to join group: Accounting.", Log.ToString());
     }
 
     // Forms, boxes and the stamp.
@@ -164,6 +195,10 @@ public class GameplayRuleTests : GameplayTest
         player.transform.position = new Vector3(0, 5, 0);
         Press(KeyCode.Return);
         Touch(player, Block("Wall", 9), new Vector3(-1, 0, 0));
+        var ledge = Block("Ledge", 0).GetComponent<Collider>();
+        var up = new ContactPoint(player.transform.position, Vector3.up);
+        player.gameObject.SendMessage("OnCollisionEnter", new Collision(ledge, up, up));
+        player.gameObject.SendMessage("OnCollisionExit", new Collision(ledge));
         Press(KeyCode.Return);
         Assert.Equal(PlayerController.State.Moving, player.CurrentState);
     }
@@ -186,6 +221,22 @@ public class GameplayRuleTests : GameplayTest
         Touch(item.transform, cart, new Vector3(-1, 0, 0));
         Assert.Equal(PlayerController.State.FallingOver, player.CurrentState);
         Assert.False(player.IsCarryingItem);
+    }
+
+    [Fact]
+    public void ItemThrownAndCaughtInOneStepStaysWithTheCatcher()
+    {
+        var player = Player();
+        var item = Item("Item", player);
+        Press(KeyCode.Space);
+        var catcher = Player();
+        catcher.transform.position = new Vector3(0, 1, 2.4f);
+        catcher.transform.rotation = Quaternion.LookRotation(new Vector3(0, 0, -1), Vector3.up);
+        EngineHost.Frame();
+        Press(KeyCode.Space);
+        EngineHost.RunFor(1f);
+        Assert.True(!player.IsCarryingItem && catcher.IsCarryingItem);
+        Assert.Equal(catcher.GetComponent<Rigidbody>(), item.GetComponent<FixedJoint>().connectedBody);
     }
 
     [Fact]

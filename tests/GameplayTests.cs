@@ -294,6 +294,7 @@ public class GameplayTests : GameplayTest
         Assert.False(Named<FormSubmitBox>("OfficeResupplyA").IsActive);
         File(avatar, form, "RebudgetA");
         Assert.Equal((2f, 0f), (FormManager.Instance.TeamABudget, FormManager.Instance.TeamBBudget));
+        Assert.False(Named<FormSubmitBox>("RebudgetA").IsActive);
         File(avatar, form, "InterspionageA");
         File(avatar, form, "DepartmentB");
         Assert.True(AtSpawner(form, "FormsA"));

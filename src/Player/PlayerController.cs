@@ -531,8 +531,8 @@ namespace Player
 
 		void OnCollisionExit( Collision collision )
 		{
-			// List.Remove removes one entry, so repeated entries can keep the player grounded.
-			_groundItems.Remove( collision.collider );
+			// Removes every entry of the collider, as one was added per ground contact.
+			_groundItems.RemoveAll( item => item == collision.collider );
 		}
 
 		bool ShouldFallOver( Collision collision )

@@ -60,9 +60,17 @@ namespace SUGAR
 			// Single throws if the clicked name matched no server group or more than one. Names
 			// missing on the server were dropped by GetGameGroups.
 			var group = _gameGroups.Single(g => g.Name == groupName);
-			// The callback runs whatever the value of success is.
+			// A failed join shows the panel again, so the callback runs only once a join succeeds.
 			SUGARManager.UserGroup.AddGroup(group.Id, joinAll: false, addToGame: true, onComplete: (success) =>
 			{
+				if (!success)
+				{
+					Debug.LogWarning($"Failed to join group: {groupName}.");
+					GetGroup(_getGroupCallback);
+					return;
+				}
+
+				SUGARManager.SetCurrentGroup(group);
 				// The stored callback is cleared before it is invoked, so a reentrant GetGroup can
 				// store a new one without it being wiped.
 				var callback = _getGroupCallback;

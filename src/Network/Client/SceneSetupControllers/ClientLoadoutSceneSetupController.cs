@@ -20,7 +20,10 @@ namespace Network.Client.SceneSetupControllers
 
 		private void OnDestroy()
 		{
-			ClientNetworkManager.Instance.ClientConnected -= SetupLoadout;
+			if (ClientNetworkManager.Instance != null)
+			{
+				ClientNetworkManager.Instance.ClientConnected -= SetupLoadout;
+			}
 		}
 
 		/// <summary>

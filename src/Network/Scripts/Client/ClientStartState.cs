@@ -53,11 +53,12 @@ namespace Network.Scripts.Client
         #endregion
 
         /// <summary>
-        /// Passes no data to the start state.
+        /// Passes no data to the start state. The change runs on the persistent switcher, so the
+        /// scene load it starts does not stop it.
         /// </summary>
         private IEnumerator StartState()
         {
-            yield return ClientStateSwitcher.Instance.ChangeStateCoroutine(_startState, null);
+            yield return ClientStateSwitcher.Instance.StartCoroutine(ClientStateSwitcher.Instance.ChangeStateCoroutine(_startState, null));
         }
     }
 }

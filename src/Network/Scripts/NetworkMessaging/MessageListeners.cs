@@ -193,9 +193,8 @@ namespace Network.Scripts.NetworkMessaging
 
         private void SendToListeners(HashSet<NetworkMessageCallback> connectionListeners, NetworkMessage message)
         {
-            // A listener that adds or removes a listener for the same set during this loop makes
-            // the enumeration throw.
-            foreach (var listener in connectionListeners)
+            // A copy is enumerated, so a listener may add or remove listeners for the same set.
+            foreach (var listener in connectionListeners.ToList())
             {
                 listener(message);
             }

@@ -47,9 +47,12 @@ namespace Network.Scripts.Server
             }
         }
 
+        /// <summary>
+        /// The change runs on the persistent switcher, so the scene load it starts does not stop it.
+        /// </summary>
         private IEnumerator StartState()
         {
-            yield return ServerStateSwitcher.Instance.ChangeStateCoroutine(_startState, null);
+            yield return ServerStateSwitcher.Instance.StartCoroutine(ServerStateSwitcher.Instance.ChangeStateCoroutine(_startState, null));
         }
     }
 }
