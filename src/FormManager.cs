@@ -31,7 +31,7 @@ public class FormManager : MonoBehaviour
 
 	private float _mainValue = 2f;
 	private float _rebudgetValue = 1f;
-	private float _budgetSubtrationPerSecond;
+	private float _budgetSubtractionPerSecond;
 
 	public static FormManager Instance { get; private set; }
 
@@ -263,7 +263,7 @@ public class FormManager : MonoBehaviour
 				TeamABudget = _teamABudget,
 				TeamBBudget = _teamBBudget,
 				PlayerTeam = serverGamePlayer.Team,
-				PlayerLoadout = serverGamePlayer.Laodout
+				PlayerLoadout = serverGamePlayer.Loadout
 			});
 		}
 		

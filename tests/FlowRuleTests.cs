@@ -114,7 +114,7 @@ public class FlowRuleTests : FlowTest
     {
         BothInGame();
 
-        ClientMessageManager.Instance.SentNetworkMessageToServer(new EnteredStateMessage { EnteredState = "Ready" });
+        ClientMessageManager.Instance.SendNetworkMessageToServer(new EnteredStateMessage { EnteredState = "Ready" });
         ServerEntered("Game");
         EngineHost.RunUntil(() => false, 0.5f);
 

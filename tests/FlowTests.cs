@@ -231,8 +231,8 @@ public class FlowTests : FlowTest
         Until(() => connected && ServerPlayerManager.Instance.Players.Count == 1);
         GameOverMessage gameOver = null;
         ClientMessageManager.Instance.TryAddListener<GameOverMessage>(m => gameOver = (GameOverMessage)m);
-        ClientMessageManager.Instance.SentNetworkMessageToServer(new LoadoutMessage { Loadout = new Player.Loadout { RebudgetCount = 2 } });
-        ClientMessageManager.Instance.SentNetworkMessageToServer(new EnteredStateMessage { EnteredState = "Ready" });
+        ClientMessageManager.Instance.SendNetworkMessageToServer(new LoadoutMessage { Loadout = new Player.Loadout { RebudgetCount = 2 } });
+        ClientMessageManager.Instance.SendNetworkMessageToServer(new EnteredStateMessage { EnteredState = "Ready" });
         Reach("SGame");
         EngineHost.SetField(One<FormManager>(), "_gameLengthMinutes", 0.01f);
         var stoppedAt = 0f;
@@ -254,7 +254,7 @@ public class FlowTests : FlowTest
     public void ClientShowsItsResultAndDoneReturnsToJoin(Team team, float budgetA, float budgetB, bool victory)
     {
         ClientIn(ClientStates.Game);
-        ServerMessageManager.Instance.SendNetworkMessageToAll(new FavourUsageMessage { FormType = FormSubmitBox.SubmitType.Rebudget, DidSuccesfullyCallIn = true });
+        ServerMessageManager.Instance.SendNetworkMessageToAll(new FavourUsageMessage { FormType = FormSubmitBox.SubmitType.Rebudget, DidSuccessfullyCallIn = true });
         ServerMessageManager.Instance.SendNetworkMessageToAll(new GameOverMessage
         {
             TeamABudget = budgetA, TeamBBudget = budgetB, PlayerTeam = team,
@@ -338,6 +338,6 @@ public class FlowTests : FlowTest
         Assert.True(MatchMakingUtility.IsMatchNameValid("ABCZ"));
         Assert.False(MatchMakingUtility.IsMatchNameValid("ABcD"));
         Assert.False(MatchMakingUtility.IsMatchNameValid("AB1D"));
-        Assert.False(MatchMakingUtility.IsMatchNamcCharValid('@'));
+        Assert.False(MatchMakingUtility.IsMatchNameCharValid('@'));
     }
 }

@@ -90,7 +90,7 @@ public abstract class GameplayTest : GameTest
         NetworkManager.Instance.gameObject.AddComponent<ServerGamePlayerManager>();
     }
 
-    protected static void Send(NetworkMessage message) => ClientMessageManager.Instance.SentNetworkMessageToServer(message);
+    protected static void Send(NetworkMessage message) => ClientMessageManager.Instance.SendNetworkMessageToServer(message);
 
     protected void Listen<T>() where T : NetworkMessage, new() => ClientMessageManager.Instance.TryAddListener<T>(Heard.Add);
 
@@ -250,7 +250,7 @@ public class GameplayTests : GameplayTest
         Do("click Interspionage");
         Assert.Equal(new[] { "5", "4", "1" }, new[] { "UserFavours", "GroupFavours", "InterspionageCount" }.Select(t => Named<Text>(t).text));
         Do("click Close");
-        Until(() => ServerGamePlayerManager.Instance.Players.Single().Laodout.InterspionageCount == 1);
+        Until(() => ServerGamePlayerManager.Instance.Players.Single().Loadout.InterspionageCount == 1);
         Assert.Equal("Alice", ServerGamePlayerManager.Instance.Players.Single().Name);
     }
 
@@ -278,7 +278,7 @@ public class GameplayTests : GameplayTest
         Send(new CallInFavourMessage { FavourType = SubmitType.OfficeResupply });
         Send(new CallInFavourMessage { FavourType = SubmitType.OfficeResupply });
         Until(() => Heard.Count == 4);
-        Assert.Equal(new[] { true, false }, Heard.OfType<FavourUsageMessage>().Select(m => m.DidSuccesfullyCallIn));
+        Assert.Equal(new[] { true, false }, Heard.OfType<FavourUsageMessage>().Select(m => m.DidSuccessfullyCallIn));
         Assert.Equal(new[] { 1, 0 }, Heard.OfType<LoadoutMessage>().Select(m => m.Loadout.OfficeResupplyCount));
         foreach (var type in new[] { SubmitType.Rebudget, SubmitType.DiplomaticMission, SubmitType.Interspionage })
         {
@@ -465,7 +465,7 @@ public class GameplayTests : GameplayTest
         EngineHost.SetField(setup, "_loadoutController", One<ClientLoadoutController>());
         ServeGamePlayers();
         Routine(ClientNetworkManager.Instance.FindAndJoinMatch("DevMatch", (success, info, match) => { }));
-        Until(() => ServerGamePlayerManager.Instance.Players.SingleOrDefault()?.Laodout.RebudgetCount == 4);
+        Until(() => ServerGamePlayerManager.Instance.Players.SingleOrDefault()?.Loadout.RebudgetCount == 4);
         Do("click Favours");
         Assert.Superset(new HashSet<string> { "OfficeResupplyCount: 1", "InterspionageCount: 2", "DiplomaticMissionCount: 3", "RebudgetCount: 4" },
             Program.Show().ToHashSet());

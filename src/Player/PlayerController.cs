@@ -96,7 +96,7 @@ namespace Player
 
 		Rigidbody _rigidBody;
 
-		int _pickapableLayer;
+		int _pickupableLayer;
 		int _obstructableLayer;
 
 		PlayerInput _playerInput;
@@ -159,7 +159,7 @@ namespace Player
 			_rigidBody = GetComponent<Rigidbody>();
 			_playerInput = GetComponent<PlayerInput>();
 
-			_pickapableLayer = LayerMask.NameToLayer( "Pickupable" );
+			_pickupableLayer = LayerMask.NameToLayer( "Pickupable" );
 			_obstructableLayer = LayerMask.NameToLayer( "Obstructable" );
 		}
 
@@ -353,7 +353,7 @@ namespace Player
 
 			foreach ( var item in _pickupArea.CurrentItems )
 			{
-				if ( item.gameObject.layer == _pickapableLayer )
+				if ( item.gameObject.layer == _pickupableLayer )
 				{
 					var newPickupable = item.GetComponentInParent<Pickupable>();
 					if ( newPickupable.IsPickupable && !groundedPickupables.Contains( newPickupable ) )
@@ -544,7 +544,7 @@ namespace Player
 
 		bool IsObstructableLayer( int layer )
 		{
-			return layer == _pickapableLayer || layer == _obstructableLayer;
+			return layer == _pickupableLayer || layer == _obstructableLayer;
 		}
 
 		/// <summary>

@@ -52,7 +52,7 @@ namespace Network.Client
 		private void FormFavourOnClickedEvent(FormSubmitBox.SubmitType favourType, Text amount)
 		{
 			Hide();
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new CallInFavourMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new CallInFavourMessage()
 			{
 				FavourType = favourType
 			});

@@ -124,7 +124,7 @@ namespace Network.Scripts
             yield return matchMaker.DestroyMatch(match.networkId, match.domain, destroyMatchCallback);
         }
 
-        public static bool IsMatchNamcCharValid(char matchNameChar)
+        public static bool IsMatchNameCharValid(char matchNameChar)
         {
             return MatchNameChars.Contains(matchNameChar);
         }
@@ -132,7 +132,7 @@ namespace Network.Scripts
         public static bool IsMatchNameValid(string matchName)
         {
             // An empty name passes, because All is true for an empty sequence; a null name throws.
-            return matchName.All(IsMatchNamcCharValid);
+            return matchName.All(IsMatchNameCharValid);
         }
 
         /// <summary>

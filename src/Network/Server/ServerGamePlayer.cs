@@ -7,7 +7,7 @@ namespace Network.Server
 	{
 		public ServerPlayer Player { get; set; }
 		public Team Team { get; set; }
-		public Loadout Laodout { get; set; }
+		public Loadout Loadout { get; set; }
 		public bool IsDisabled { get; set; }
 		public string Name { get; set; }
 		/// <summary>

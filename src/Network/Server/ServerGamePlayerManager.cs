@@ -112,7 +112,7 @@ namespace Network.Server
 			{
 				Player = serverPlayer,
 				Team = team,
-				Laodout = new Loadout()
+				Loadout = new Loadout()
 			});
 			Debug.Log($"Added game player to team {team} for connection: {serverPlayer.Connection}.");
 		}
@@ -149,7 +149,7 @@ namespace Network.Server
 
 		private void OnLoadoutMessage(NetworkMessage message)
 		{
-			_players[message.Connection].Laodout = ((LoadoutMessage) message).Loadout;
+			_players[message.Connection].Loadout = ((LoadoutMessage) message).Loadout;
 		}
 
 		/// <summary>
@@ -172,12 +172,12 @@ namespace Network.Server
 			var player = _players[message.Connection];
 			var favourType = ((CallInFavourMessage) message).FavourType;
 
-			if (TryUseFavour(player.Laodout, favourType))
+			if (TryUseFavour(player.Loadout, favourType))
 			{
 				ServerMessageManager.Instance.SendNetworkMessage(message.Connection, new FavourUsageMessage
 				{
 					FormType = favourType,
-					DidSuccesfullyCallIn = FormManager.Instance.TryActivateFormSubmit(player.Team, favourType)
+					DidSuccessfullyCallIn = FormManager.Instance.TryActivateFormSubmit(player.Team, favourType)
 				});
 				SendLoadout(player);
 			}
@@ -226,7 +226,7 @@ namespace Network.Server
 		{
 			ServerMessageManager.Instance.SendNetworkMessage(player.Player.Connection, new LoadoutMessage
 			{
-				Loadout = player.Laodout
+				Loadout = player.Loadout
 			});
 		}
 

@@ -16,7 +16,7 @@ namespace Network.Client.Input
 
 		public void OnPointerDown(PointerEventData eventData)
 		{
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new ButtonMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new ButtonMessage()
 			{
 				State = ButtonMessage.States.Down,
 				Name = _inputName
@@ -25,7 +25,7 @@ namespace Network.Client.Input
 
 		public void OnPointerUp(PointerEventData eventData)
 		{
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new ButtonMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new ButtonMessage()
 			{
 				State = ButtonMessage.States.Up,
 				Name = _inputName

@@ -23,7 +23,7 @@ namespace Network.Client.Input
 
 		public void OnPointerDown(PointerEventData eventData)
 		{
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new AxesMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new AxesMessage()
 			{
 				State = AxesMessage.States.Down,
 				Axes = _joystick.GetAxes(),
@@ -33,7 +33,7 @@ namespace Network.Client.Input
 
 		public void OnPointerUp(PointerEventData eventData)
 		{
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new AxesMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new AxesMessage()
 			{
 				State = AxesMessage.States.Up,
 				Axes = _joystick.GetAxes(),
@@ -47,7 +47,7 @@ namespace Network.Client.Input
 		/// </summary>
 		public void OnDrag(PointerEventData eventData)
 		{
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new AxesMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new AxesMessage()
 			{
 				State = AxesMessage.States.Move,
 				Axes = _joystick.GetAxes(),

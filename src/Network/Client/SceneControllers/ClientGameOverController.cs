@@ -46,9 +46,9 @@ namespace Network.Client.SceneControllers
 		/// <summary>
 		/// Data must be a GameOverMessage whenever the state is GameOver.
 		/// </summary>
-		private void OnGameOverEntered(ClientStates enteredstate, object data)
+		private void OnGameOverEntered(ClientStates enteredState, object data)
 		{
-			if (enteredstate == ClientStates.GameOver)
+			if (enteredState == ClientStates.GameOver)
 			{
 				// Disconnects before the results are shown. The rest of this handler uses only the
 				// message data and the online service.
@@ -100,7 +100,7 @@ namespace Network.Client.SceneControllers
 			}
 			else
 			{
-				Debug.LogWarning($"Got unexpected state: {enteredstate}.");
+				Debug.LogWarning($"Got unexpected state: {enteredState}.");
 			}
 		}
 

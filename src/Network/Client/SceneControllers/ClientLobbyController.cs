@@ -24,7 +24,7 @@ namespace Network.Client.SceneControllers
 		/// </summary>
 		private void OnLoggedIn()
 		{
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new NameMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new NameMessage()
 			{
 				Name = SUGARManager.CurrentUser.Name
 			});
@@ -43,7 +43,7 @@ namespace Network.Client.SceneControllers
 		/// </summary>
 		public void OnLoadoutSelectionComplete(Player.Loadout loadout)
 		{
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new LoadoutMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new LoadoutMessage()
 			{
 				Loadout = loadout
 			});

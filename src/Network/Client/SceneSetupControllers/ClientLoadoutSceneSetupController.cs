@@ -33,7 +33,7 @@ namespace Network.Client.SceneSetupControllers
 		{
 			ClientNetworkManager.Instance.ClientConnected -= SetupLoadout;
 			
-			ClientMessageManager.Instance.SentNetworkMessageToServer(new LoadoutMessage()
+			ClientMessageManager.Instance.SendNetworkMessageToServer(new LoadoutMessage()
 			{
 				Loadout = _loadout
 			});

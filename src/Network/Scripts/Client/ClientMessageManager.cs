@@ -17,9 +17,9 @@ namespace Network.Scripts.Client
         /// Sends through ClientNetworkManager, which uses the current client; callers should only
         /// send while connected.
         /// </summary>
-        public void SentNetworkMessageToServer(NetworkMessage message)
+        public void SendNetworkMessageToServer(NetworkMessage message)
         {
-            ClientNetworkManager.Instance.SentNetworkMessageToServer(message);
+            ClientNetworkManager.Instance.SendNetworkMessageToServer(message);
         }
 
         public bool TryAddListener<TMessage>(MessageListeners.NetworkMessageCallback callback) where TMessage : NetworkMessage, new()

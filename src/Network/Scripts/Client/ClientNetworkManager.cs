@@ -72,7 +72,7 @@ namespace Network.Scripts.Client
             NetworkManager.Instance.client?.UnregisterHandler(messageType);
         }
 
-        public void SentNetworkMessageToServer(NetworkMessage message)
+        public void SendNetworkMessageToServer(NetworkMessage message)
         {
             NetworkManager.Instance.client.Send(message.MessageType, message);
         }

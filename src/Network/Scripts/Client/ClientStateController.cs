@@ -87,13 +87,13 @@ namespace Network.Scripts.Client
                     // The listener is added before the Ready message is sent, so the server's
                     // reply cannot arrive unheard.
                     ClientMessageManager.Instance.TryAddListener<EnteredStateMessage>(CheckServerEnteredGame);
-                    ClientMessageManager.Instance.SentNetworkMessageToServer(new EnteredStateMessage { EnteredState = enteredState.ToString() });
+                    ClientMessageManager.Instance.SendNetworkMessageToServer(new EnteredStateMessage { EnteredState = enteredState.ToString() });
                     break;
                 case ClientStates.Game:
                     // A disconnect during Ready or Game sends the client back to Join.
                     ClientNetworkManager.Instance.ClientDisconnected += OnDisconnected;
                     ClientMessageManager.Instance.TryAddListener<GameOverMessage>(OnGameOverMessage);
-                    ClientMessageManager.Instance.SentNetworkMessageToServer(new EnteredStateMessage { EnteredState = enteredState.ToString() });
+                    ClientMessageManager.Instance.SendNetworkMessageToServer(new EnteredStateMessage { EnteredState = enteredState.ToString() });
                     break;
             }
         }

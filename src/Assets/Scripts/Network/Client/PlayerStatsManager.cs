@@ -82,9 +82,9 @@ namespace Assets.Scripts.Network.Client
 		/// Stats are cleared on entering Game rather than at game over, so the results screen can
 		/// still read them.
 		/// </summary>
-		private void CheckReset(ClientStates enteredstate, object data)
+		private void CheckReset(ClientStates enteredState, object data)
 		{
-			if (enteredstate == ClientStates.Game)
+			if (enteredState == ClientStates.Game)
 			{
 				_filedForms.Clear();
 				_favoursCalledIn.Clear();
@@ -125,7 +125,7 @@ namespace Assets.Scripts.Network.Client
 			var favourMessage = (FavourUsageMessage) message;
 
 			string dataKey;
-			if (favourMessage.DidSuccesfullyCallIn)
+			if (favourMessage.DidSuccessfullyCallIn)
 			{
 				_favoursCalledIn.Add(favourMessage.FormType);
 				dataKey = SUGAR.SUGARKeys.FavourUsed_GameData;

@@ -8,18 +8,18 @@ namespace Assets.Scripts.Network.Messages
 		public override short MessageType => 1008;
 
 		public FormSubmitBox.SubmitType FormType;
-		public bool DidSuccesfullyCallIn;
+		public bool DidSuccessfullyCallIn;
 
 		public override void Serialize(NetworkWriter writer)
 		{
 			writer.Write((int) FormType);
-			writer.Write(DidSuccesfullyCallIn);
+			writer.Write(DidSuccessfullyCallIn);
 		}
 
 		public override void Deserialize(NetworkReader reader)
 		{
 			FormType = (FormSubmitBox.SubmitType) reader.ReadInt32();
-			DidSuccesfullyCallIn = reader.ReadBoolean();
+			DidSuccessfullyCallIn = reader.ReadBoolean();
 		}
 	}
 }

@@ -24,18 +24,18 @@ namespace Assets.Network.Scripts.Server.SceneControllers
             ServerStateSwitcher.Instance.StateEntered -= OnStateEntered;
         }
 
-        private void OnStateEntered(ServerStates enteredstate, object data)
+        private void OnStateEntered(ServerStates enteredState, object data)
         {
             // Unsubscribes after the first state change, so only one state is ever handled.
             ServerStateSwitcher.Instance.StateEntered -= OnStateEntered;
 
-            if (enteredstate == ServerStates.GameOver)
+            if (enteredState == ServerStates.GameOver)
             {
                 StartCoroutine(DelayedStopServer());
             }
             else
             {
-                Debug.LogWarning($"Got unexpected state: {enteredstate}.");
+                Debug.LogWarning($"Got unexpected state: {enteredState}.");
             }
         }
 
