@@ -280,10 +280,10 @@ namespace Player
 				// The gauge ping-pongs, for example with a 2s duration: 1s gives 0.5 rising, 3s
 				// gives 0.5 falling. Elapsed time includes the show delay.
 				int cycleIndex = Mathf.FloorToInt( _powerSliderShowDelayElapsedTime / _powerSliderFillDuration );
-				bool isOddCycle = cycleIndex % 2 == 0;
+				bool isRising = cycleIndex % 2 == 0;
 				float time = _powerSliderShowDelayElapsedTime - _powerSliderFillDuration * cycleIndex;
 				float t = time / _powerSliderFillDuration;
-				float value = isOddCycle ? t : 1 - t;
+				float value = isRising ? t : 1 - t;
 				_powerSlider.value = value;
 			}
 		}

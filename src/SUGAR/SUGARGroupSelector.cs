@@ -98,18 +98,18 @@ namespace SUGAR
 		{
 			var groupResponses = new List<GroupResponse>();
 
-			foreach (var m_uiGroup in _uiGroups)
+			foreach (var uiGroup in _uiGroups)
 			{
-				var groupName = m_uiGroup.GroupName;
+				var groupName = uiGroup.GroupName;
 
-				var tmp = SUGARManager.Client.Group.Get(groupName).ToArray();
-				if (!tmp.Any())
+				var matchingGroups = SUGARManager.Client.Group.Get(groupName).ToArray();
+				if (!matchingGroups.Any())
 				{
 					Debug.LogWarning(string.Format("Didn't find a group matching name: {0}.", groupName));
 					continue;
 				}
 
-				groupResponses.Add(tmp.First());
+				groupResponses.Add(matchingGroups.First());
 			}
 			return groupResponses;
 		}

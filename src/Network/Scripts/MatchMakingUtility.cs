@@ -240,7 +240,7 @@ namespace Network.Scripts
                     findMatchesInfo = info;
                     foundMatches = matches;
 
-                }, RequestDomain + 1);
+                }, 2);
 
                 if (!didTryFindMatches)
                 {

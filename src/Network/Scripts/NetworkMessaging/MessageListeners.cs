@@ -169,19 +169,19 @@ namespace Network.Scripts.NetworkMessaging
             Dictionary<int, HashSet<NetworkMessageCallback>> connectionTable;
             if (_listeners.TryGetValue(message.msgType, out connectionTable))
             {
-                HashSet<NetworkMessageCallback> connectionListeners;
-                // Listeners for all connections run before listeners for the sending connection.
-                if (connectionTable.TryGetValue(AllConnectionsKey, out connectionListeners))
-                {
-                    didSendMessage = true;
-                    SendToListeners(connectionListeners, newMessage);
-                }
-
                 HashSet<NetworkMessageCallback> allConnectionListeners;
-                if (connectionTable.TryGetValue(message.conn.connectionId, out allConnectionListeners))
+                // Listeners for all connections run before listeners for the sending connection.
+                if (connectionTable.TryGetValue(AllConnectionsKey, out allConnectionListeners))
                 {
                     didSendMessage = true;
                     SendToListeners(allConnectionListeners, newMessage);
+                }
+
+                HashSet<NetworkMessageCallback> connectionListeners;
+                if (connectionTable.TryGetValue(message.conn.connectionId, out connectionListeners))
+                {
+                    didSendMessage = true;
+                    SendToListeners(connectionListeners, newMessage);
                 }
             }
 

@@ -182,13 +182,13 @@ namespace Network.Scripts.Server
         private void OnClientDisconnected(NetworkConnection connection)
         {
             Debug.Log($"A client disconnected. Connection: {connection}");
-            ClientConnected?.Invoke(connection);
+            ClientDisconnected?.Invoke(connection);
         }
 
         private void OnClientConnected(NetworkConnection connection)
         {
             Debug.Log($"A client connected. Connection: {connection}");
-            ClientDisconnected?.Invoke(connection);
+            ClientConnected?.Invoke(connection);
         }
     }
 }

@@ -38,8 +38,8 @@ namespace Network.Scripts.Server
             {
                 Instance = this;
                 DontDestroyOnLoad(gameObject);
-                ServerNetworkManager.Instance.ClientConnected += RemovePlayer;
-                ServerNetworkManager.Instance.ClientDisconnected += AddPlayer;
+                ServerNetworkManager.Instance.ClientConnected += AddPlayer;
+                ServerNetworkManager.Instance.ClientDisconnected += RemovePlayer;
                 ServerNetworkManager.Instance.ServerStarted += OnServerStarted;
                 ServerNetworkManager.Instance.ServerStopped += OnServerStopped;
 
@@ -74,8 +74,8 @@ namespace Network.Scripts.Server
 
                 if (ServerNetworkManager.Instance != null)
                 {
-                    ServerNetworkManager.Instance.ClientConnected -= RemovePlayer;
-                    ServerNetworkManager.Instance.ClientDisconnected -= AddPlayer;
+                    ServerNetworkManager.Instance.ClientConnected -= AddPlayer;
+                    ServerNetworkManager.Instance.ClientDisconnected -= RemovePlayer;
                     ServerNetworkManager.Instance.ServerStarted -= OnServerStarted;
                     ServerNetworkManager.Instance.ServerStopped -= OnServerStopped;
                 }
