@@ -37,7 +37,7 @@ public class AreaSpawner : MonoBehaviour{
             // must hold at least one prefab.
             var prefab = _spawnItems[Random.Range(0, _spawnItems.Length)];
 
-            var instance = Instantiate(prefab, position, Random.rotation);
+            Instantiate(prefab, position, Random.rotation);
         }
     }
 
@@ -45,11 +45,8 @@ public class AreaSpawner : MonoBehaviour{
     {
         // Samples the world-space axis-aligned bounds. With bounds from -2 to 2 on x, x falls in
         // [-2, 2].
-        Vector3 position = new Vector3(Random.Range(_collider.bounds.min.x, _collider.bounds.max.x),
+        return new Vector3(Random.Range(_collider.bounds.min.x, _collider.bounds.max.x),
             Random.Range(_collider.bounds.min.y, _collider.bounds.max.y),
             Random.Range(_collider.bounds.min.z, _collider.bounds.max.z));
-
-        return position;
-
     }
 }

@@ -35,9 +35,7 @@ namespace Joystick
             var xAxes = Mathf.Clamp(joystickPosition.x / _movementRange, -1f, 1f);
             var yAxes = Mathf.Clamp(joystickPosition.y / _movementRange, -1f, 1f);
 
-            var joystickAxes = new Vector2(xAxes, yAxes);
-
-            return joystickAxes;
+            return new Vector2(xAxes, yAxes);
         }
 
         public void OnDrag(PointerEventData data)

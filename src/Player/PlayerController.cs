@@ -283,8 +283,7 @@ namespace Player
 				bool isRising = cycleIndex % 2 == 0;
 				float time = _powerSliderShowDelayElapsedTime - _powerSliderFillDuration * cycleIndex;
 				float t = time / _powerSliderFillDuration;
-				float value = isRising ? t : 1 - t;
-				_powerSlider.value = value;
+				_powerSlider.value = isRising ? t : 1 - t;
 			}
 		}
 
@@ -383,9 +382,7 @@ namespace Player
 		{
 			var axes = _playerInput.GetAxes( "Movement" ).Axes;
 			// Each axis below the dead zone is zeroed separately.
-			var move = new Vector3( Mathf.Abs( axes.x ) > _minInput ? axes.x : 0F, 0F, Mathf.Abs( axes.y ) > _minInput ? axes.y : 0F );
-
-			return move;
+			return new Vector3( Mathf.Abs( axes.x ) > _minInput ? axes.x : 0F, 0F, Mathf.Abs( axes.y ) > _minInput ? axes.y : 0F );
 		}
 
 		void FixedUpdate()
@@ -479,9 +476,7 @@ namespace Player
 			// Uses the field instead of the direction argument; a zero vector triggers a
 			// LookRotation warning.
 			var targetRotation = Quaternion.LookRotation( _moveDirection, Vector3.up );
-			var rotation = Quaternion.RotateTowards( currentRotation, targetRotation, amount );
-
-			return rotation;
+			return Quaternion.RotateTowards( currentRotation, targetRotation, amount );
 		}
 
 		void OnExternalCollision( Collision pickupableCollision )
@@ -537,9 +532,7 @@ namespace Player
 
 		bool ShouldFallOver( Collision collision )
 		{
-			bool result = _currentSpeed > _fallOverSpeedThreshold && IsObstructableLayer( collision.gameObject.layer );
-
-			return result;
+			return _currentSpeed > _fallOverSpeedThreshold && IsObstructableLayer( collision.gameObject.layer );
 		}
 
 		bool IsObstructableLayer( int layer )

@@ -68,9 +68,7 @@ namespace Network.Client
 
 		private void UpdateLoadout(Scripts.NetworkMessaging.NetworkMessage message)
 		{
-			LoadoutMessage loadoutMessage = (LoadoutMessage) message;
-			Player.Loadout loadout = loadoutMessage.Loadout;
-			UpdateLoadout(loadout);
+			UpdateLoadout(((LoadoutMessage) message).Loadout);
 		}
 
 		/// <summary>

@@ -280,12 +280,10 @@ namespace Network.Scripts
 
         private static string GenerateMatchName()
         {
-            var matchName = new string(
+            return new string(
                 Enumerable.Repeat(MatchNameChars, MatchNameLength)
                 .Select(s => s[Random.Next(s.Length)])
                 .ToArray());
-
-            return matchName;
         }
 
         /// <summary>

@@ -206,9 +206,7 @@ namespace Network.Scripts.NetworkMessaging
             where TMessage : NetworkMessage, new()
         {
             //Construct a new instance of a message class to obtain a unique type identifier
-            var message = new TMessage();
-            var messageType = message.MessageType;
-            return messageType;
+            return new TMessage().MessageType;
         }
     }
 }
